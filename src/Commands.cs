@@ -65,6 +65,96 @@ namespace CDBurnerXP.CommandLine
             drive.Load();
         }
 
+        public static void Erase(short deviceIndex)
+        {
+            if (!CheckDeviceValid(deviceIndex))
+                return;
+
+            DiscEraser eraser = new DiscEraser();
+            eraser.Drive = BurningEngine.StarBurnEngine.Drives[deviceIndex];
+            m_EraserProgressHandler = new IDiscEraserEvents_OnProgressEventHandler(m_DiscEraser_OnProgress);
+            eraser.OnProgress += m_EraserProgressHandler;
+            Console.WriteLine("Erasing disc...");
+            eraser.Erase();
+        }
+
+        public static void BurnIso(short deviceIndex, CommandLineOptions options)
+        {
+            if (!CheckDeviceValid(deviceIndex))
+                return;
+
+            if (!options.FilesAndFolders.HasAtLeastOneFile())
+            {
+                Console.WriteLine("No image file given.");
+                return;
+            }
+
+            Drive drive = BurningEngine.StarBurnEngine.Drives[deviceIndex];
+            ImageBurner burner = new ImageBurner();
+            burner.Drive = drive;
+            burner.ImageFile = options.FilesAndFolders.GetFirstFile().SourcePath;
+            m_ImageProgressHandler = new IImageBurnerEvents_OnProgressEventHandler(m_ImageBurner_OnVerifying);
+            burner.OnProgress += m_ImageProgressHandler;
+            Console.WriteLine("Burning image...");
+            burner.Burn(GetSpeed(drive, options));
+        }
+
+        public static void BurnAudio(short deviceIndex, CommandLineOptions options)
+        {
+            if (!CheckDeviceValid(deviceIndex))
+                return;
+
+            Drive drive = BurningEngine.StarBurnEngine.Drives[deviceIndex];
+            AudioBurner burner = new AudioBurner();
+            burner.Drive = drive;
+            m_AudioProgressHandler = new IAudioBurnerEvents_OnProgressEventHandler(m_AudioBurner_OnVerifying);
+            burner.OnProgress += m_AudioProgressHandler;
+            foreach (FileFolderArgument arg in options.FilesAndFolders)
+            {
+                if (arg.IsFile) burner.AddFile(arg.SourcePath);
+            }
+            Console.WriteLine("Burning audio disc...");
+            burner.Burn(GetSpeed(drive, options));
+        }
+
+        public static void BurnData(short deviceIndex, CommandLineOptions options)
+        {
+            if (!CheckDeviceValid(deviceIndex))
+                return;
+
+            Drive drive = BurningEngine.StarBurnEngine.Drives[deviceIndex];
+            bool verify = options.Flags.Contains("-verify");
+            if (options.Flags.Contains("-udf"))
+            {
+                UDFDataBurner burner = new UDFDataBurner();
+                burner.Drive = drive;
+                m_DataProgressHandler = new IUDFDataBurnerEvents_OnProgressEventHandler(m_DataBurner_OnBufferUnderrun);
+                burner.OnProgress += m_DataProgressHandler;
+                m_DataVerifyHandler = new IUDFDataBurnerEvents_OnVerifyEventHandler(m_DataBurner_OnVerifying);
+                burner.OnVerify += m_DataVerifyHandler;
+                foreach (FileFolderArgument arg in options.FilesAndFolders)
+                {
+                    burner.AddItem(arg.SourcePath, arg.TargetPath);
+                }
+                burner.Burn(GetSpeed(drive, options), verify);
+            }
+            else
+            {
+                DVDBurnerX burner = BurningEngine.NmsEngine;
+                m_Eject = options.Flags.Contains("-eject");
+                burner.OnItemAdded += OnItemAdded;
+                burner.OnWriteStatus += OnWriteStatus;
+                burner.OnVerifyStart += OnVerifyStart;
+                burner.OnFileVerifyComplete += OnFileVerifyComplete;
+                int imageId = burner.CreateDataImage();
+                foreach (FileFolderArgument arg in options.FilesAndFolders)
+                {
+                    burner.AddItem(imageId, arg.SourcePath, arg.TargetPath);
+                }
+                burner.WriteImage(imageId, burner.GetDevice(deviceIndex), GetSpeed(drive, options), verify);
+            }
+        }
+
         private static int GetSpeed(Drive device, CommandLineOptions options)
         {
             if (options.Arguments.ContainsKey("-speed"))
