@@ -28,16 +28,6 @@ namespace RocketDivision.StarBurnX
             return Path.GetFileName(folder).ToUpper();
         }
 
-        public static void Eject(string folder)
-        {
-            File.Create(folder + ".open").Dispose();
-        }
-
-        public static void Load(string folder)
-        {
-            File.Delete(folder + ".open");
-        }
-
         /// <summary>
         /// Each file of a source with its path on the disc: the target when given, else the
         /// source's own name at the root; a folder's files keep their paths below it.

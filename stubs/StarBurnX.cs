@@ -31,12 +31,12 @@ namespace RocketDivision.StarBurnX
 
         public void Eject()
         {
-            StandInDrives.Eject(Folder);
+            File.Create(Folder + ".open").Dispose();
         }
 
         public void Load()
         {
-            StandInDrives.Load(Folder);
+            File.Delete(Folder + ".open");
         }
     }
 
