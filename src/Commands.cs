@@ -161,8 +161,8 @@ namespace CDBurnerXP.CommandLine
             {
                 foreach (DriveSpeed speed in device.DriveInfo.SupportedWriteSpeeds)
                 {
-                    //Compare without trailing zeros
-                    if (options.Arguments["-speed"] == (speed.SpeedRatio.ToString().TrimEnd('0')))
+                    //Compare with the ratio as printed, which has no trailing zeros
+                    if (options.Arguments["-speed"] == speed.SpeedRatio.ToString())
                     {
                         // Returns the drive's raw Speed value for that ratio, not the ratio
                         // itself.
