@@ -173,13 +173,11 @@ namespace CDBurnerXP.CommandLine
                             {
                                 try
                                 {
-                                    // An overflowing number throws OverflowException, which is not
-                                    // caught here.
                                     this.m_DeviceIndex = Convert.ToInt16(value);
                                 }
-                                catch (FormatException)
+                                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                                 {
-                                    //Value is not a number
+                                    //Value is not a number, or too large for an index
                                     throw new ArgumentNullException("device");
                                 }
                             }
