@@ -198,8 +198,8 @@ namespace CDBurnerXP.CommandLine
                             break;
                         default:
                             // Any other key is stored under its raw key, brackets included; a
-                            // repeated key throws ArgumentException from Dictionary.Add.
-                            this.m_Arguments.Add(key, value);
+                            // repeated key keeps its last value.
+                            this.m_Arguments[key] = value;
                             break;
                     }
                 }
