@@ -177,7 +177,7 @@ namespace CDBurnerXP.CommandLine
                                 }
                                 catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                                 {
-                                    //Value is not a number, or too large for an index
+                                    //Value is not a number, or does not fit in a short
                                     throw new ArgumentNullException("device");
                                 }
                             }
