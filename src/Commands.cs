@@ -93,7 +93,7 @@ namespace CDBurnerXP.CommandLine
             ImageBurner burner = new ImageBurner();
             burner.Drive = drive;
             burner.ImageFile = options.FilesAndFolders.GetFirstFile().SourcePath;
-            m_ImageProgressHandler = new IImageBurnerEvents_OnProgressEventHandler(m_ImageBurner_OnVerifying);
+            m_ImageProgressHandler = new IImageBurnerEvents_OnProgressEventHandler(m_ImageBurner_OnProgress);
             burner.OnProgress += m_ImageProgressHandler;
             Console.WriteLine("Burning image...");
             burner.Burn(GetSpeed(drive, options));
@@ -107,7 +107,7 @@ namespace CDBurnerXP.CommandLine
             Drive drive = BurningEngine.StarBurnEngine.Drives[deviceIndex];
             AudioBurner burner = new AudioBurner();
             burner.Drive = drive;
-            m_AudioProgressHandler = new IAudioBurnerEvents_OnProgressEventHandler(m_AudioBurner_OnVerifying);
+            m_AudioProgressHandler = new IAudioBurnerEvents_OnProgressEventHandler(m_AudioBurner_OnProgress);
             burner.OnProgress += m_AudioProgressHandler;
             foreach (FileFolderArgument arg in options.FilesAndFolders)
             {
@@ -128,7 +128,7 @@ namespace CDBurnerXP.CommandLine
             {
                 UDFDataBurner burner = new UDFDataBurner();
                 burner.Drive = drive;
-                m_DataProgressHandler = new IUDFDataBurnerEvents_OnProgressEventHandler(m_DataBurner_OnBufferUnderrun);
+                m_DataProgressHandler = new IUDFDataBurnerEvents_OnProgressEventHandler(m_DataBurner_OnProgress);
                 burner.OnProgress += m_DataProgressHandler;
                 m_DataVerifyHandler = new IUDFDataBurnerEvents_OnVerifyEventHandler(m_DataBurner_OnVerifying);
                 burner.OnVerify += m_DataVerifyHandler;
@@ -232,17 +232,17 @@ namespace CDBurnerXP.CommandLine
         #endregion
 
         #region Progress callbacks
-        private static void m_AudioBurner_OnVerifying(int Percent, int TimeRemaining)
+        private static void m_AudioBurner_OnProgress(int Percent, int TimeRemaining)
         {
             Console.WriteLine("{0}%", Percent);
         }
 
-        private static void m_ImageBurner_OnVerifying(int Percent, int TimeRemaining)
+        private static void m_ImageBurner_OnProgress(int Percent, int TimeRemaining)
         {
             Console.WriteLine("{0}%", Percent);
         }
 
-        private static void m_DataBurner_OnBufferUnderrun(int Percent, int TimeRemaining)
+        private static void m_DataBurner_OnProgress(int Percent, int TimeRemaining)
         {
             Console.WriteLine("{0}%", Percent);
         }
