@@ -156,13 +156,13 @@ namespace CDBurnerXP.CommandLine
                             bool found = false;
 
                             //Search the device list for the given device letter
-                            for (short k2 = 0; k2 < BurningEngine.NmsEngine.GetDeviceCount(); k2++)
+                            for (short k = 0; k < BurningEngine.NmsEngine.GetDeviceCount(); k++)
                             {
                                 // The loop does not stop at a match, so with duplicate letters the
                                 // last matching index wins.
-                                if (BurningEngine.NmsEngine.GetDevice(k2).GetDriveLetter() == driveLetter)
+                                if (BurningEngine.NmsEngine.GetDevice(k).GetDriveLetter() == driveLetter)
                                 {
-                                    this.m_DeviceIndex = k2;
+                                    this.m_DeviceIndex = k;
                                     found = true;
                                 }
                             }
